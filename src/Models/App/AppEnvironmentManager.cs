@@ -553,7 +553,7 @@ public class AppEnvironmentManager : IAppEnvironmentManager
                         // Clean the download progress bar
                         if (_mainWindow?.ProgressIndicatorVM != null)
                         {
-                            _mainWindow.ProgressIndicatorVM.OverallProgressBarValue = 0;
+                            _mainWindow.ProgressIndicatorVM.OverallProgressValue = 0;
                             _mainWindow.ProgressIndicatorVM.OverallProgressBarVisible = false;
                         }
 

@@ -5,14 +5,7 @@ using GameLauncher.Models.Window;
 using Avalonia.Controls.ApplicationLifetimes;
 
 namespace GameLauncher.Services.Navigation
-{
-    public enum NavigationPage
-    {
-        PatchAndNews,
-        GameLibrary,
-        Downloads
-    }
-
+{ using App = GameLauncher.App;
     /// <summary>
     /// This is a process-wide singleton bound to one MainWindowViewModel. Instance throws until
     /// Initialize has run.

@@ -1,14 +1,9 @@
 using Avalonia.Media;
 using GameLauncher.Localization;
-using LauncherModel;
-using LauncherModel.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
-using static GameLauncher.Models.EnvironmentCache;
 using GameLauncher.Models;
-using GameLauncher.HTTP;
 using GameLauncher.Services;
-using LauncherModel.Helper;
 
 namespace GameLauncher.ViewModels.Navigation;
 

@@ -5,19 +5,12 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
-using Markdown.Avalonia.Extensions;
 using ReactiveUI;
 using GameLauncher.Models;
-using GameLauncher.Helper;
-using LauncherModel;
-using LauncherModel.Services;
 using Avalonia.Threading;
-using Projektanker.Icons.Avalonia;
 using System.Runtime.Versioning;
 using GameLauncher.ViewModels;
 using GameLauncher.ViewModels.Navigation;
-using Markdown.Avalonia;
-using LauncherModel.MainWindowControl;
 
 namespace GameLauncher.ViewModels.Navigation;
 

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Reactive;
+using System.Reactive; using System.Reactive.Linq;
 using System.Threading.Tasks;
 using GameLauncher.Models;
 using GameLauncher.Models.App;

@@ -1,0 +1,5 @@
+namespace GameLauncher.Models.Discord;
+
+public class DiscordRpcConfig
+{
+}

@@ -1,0 +1,5 @@
+namespace GameLauncher.Models.Downloads;
+
+public class DownloadQueueItem
+{
+}

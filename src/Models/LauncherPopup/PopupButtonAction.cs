@@ -1,0 +1,5 @@
+namespace GameLauncher.Models.LauncherPopup;
+
+public enum PopupButtonAction
+{
+}

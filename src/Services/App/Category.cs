@@ -1,0 +1,5 @@
+namespace GameLauncher.Services.App;
+
+public enum Category
+{
+}

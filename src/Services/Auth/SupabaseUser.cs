@@ -1,0 +1,5 @@
+namespace GameLauncher.Services.Auth;
+
+public class SupabaseUser
+{
+}

@@ -1,0 +1,5 @@
+namespace GameLauncher.Services.Download;
+
+public class DownloadStateData
+{
+}

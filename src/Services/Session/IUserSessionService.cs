@@ -1,0 +1,8 @@
+namespace GameLauncher.Services.Session;
+
+/// <summary>
+/// The signed-in user's session.
+/// </summary>
+public interface IUserSessionService
+{
+}

@@ -1,0 +1,7 @@
+using ReactiveUI;
+
+namespace GameLauncher.ViewModels.UI;
+
+public class RefreshButtonViewModel : ReactiveObject
+{
+}

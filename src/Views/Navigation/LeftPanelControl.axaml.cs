@@ -1,0 +1,37 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using GameLauncher.ViewModels.Navigation;
+
+namespace GameLauncher.Views.Navigation;
+
+/// <summary>
+/// The left panel: the app's logo, the environment selector, the version text, the progress and
+/// the play button. Its DataContext is the window's LeftPanelViewModel.
+/// </summary>
+public partial class LeftPanelControl : UserControl
+{
+    public LeftPanelControl()
+    {
+        InitializeComponent();
+    }
+
+    /// <summary>
+    /// "Already installed? Locate the game" shows while the selected environment is not installed.
+    /// </summary>
+    public void RefreshAppLinksVisibility()
+    {
+        if (DataContext is LeftPanelViewModel viewModel && TopLevel.GetTopLevel(this) is MainWindow mainWindow)
+        {
+            var environment = mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment;
+            viewModel.AlreadyInstalledContentVisible = environment?.AppBuildId != null && !environment.IsInstalled;
+        }
+    }
+
+    private async void PlayButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (TopLevel.GetTopLevel(this) is MainWindow { GameLaunchManager: not null } mainWindow)
+        {
+            await mainWindow.GameLaunchManager.HandlePlayButtonClickAsync();
+        }
+    }
+}

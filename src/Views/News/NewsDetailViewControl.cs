@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+using GameLauncher.Models.News;
+
+namespace GameLauncher.Views.News;
+
+public class NewsDetailViewControl : UserControl
+{
+    public void LoadNews(MainNews news)
+    {
+    }
+}

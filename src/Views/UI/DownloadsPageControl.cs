@@ -1,0 +1,10 @@
+using Avalonia.Controls;
+
+namespace GameLauncher.Views.UI;
+
+public class DownloadsPageControl : UserControl
+{
+    public void RefreshData()
+    {
+    }
+}
