@@ -1,0 +1,10 @@
+namespace GameLauncherCore.DownloadMonitor.Models;
+
+public enum DownloadStage
+{
+    AnalyzingFiles,
+    MeasuringSize,
+    DownloadingFiles,
+    ProcessingFiles,
+    FinalVerification
+}
