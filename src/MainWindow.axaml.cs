@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Avalonia.Controls;
 using GameLauncher.Models.App;
 using GameLauncher.Models.App.Interfaces;
@@ -35,6 +36,7 @@ public partial class MainWindow : Window
     public IVersionDisplayService VersionDisplayService { get; }
     public ILauncherConfigurationService LauncherConfigService { get; }
     public IAppVisualsService AppVisualsService { get; }
+    public IAppSelectionService AppSelectionService { get; }
     public INewsService _newsService;
 
     public AppInfo CurrentApp => GameLibraryService?.CurrentApp;
@@ -45,10 +47,28 @@ public partial class MainWindow : Window
         DataContext = ViewModel;
         LeftPanelContainer.DataContext = LeftPanelVM;
 
+        GameLibraryService = new AppLibraryManager();
+        GameLibraryService.SetMainWindow(this);
+        GameEnvironmentService = new AppEnvironmentManager(this, GameLibraryService);
+        GameEnvironmentService.SetMainWindow(this, ViewModel);
+        LauncherUIService = new LauncherUIService(this);
+        LauncherConfigService = new LauncherConfigurationService();
         VersionDisplayService = new VersionDisplayService(this);
         AppVisualsService = new AppVisualsService(this);
+        AppSelectionService = new AppSelectionService(this);
         NavigationService.Initialize(ViewModel);
         TopNavigation.SocialMediaLinks.SetMainWindow(this);
+        TopNavigation.RefreshButton.RefreshClicked += async (_, _) => await LoadAppsAsync();
+        Opened += async (_, _) => await LoadAppsAsync();
+    }
+
+    /// <summary>
+    /// Loads the launcher's apps and selects one: the current app again on a refresh, else the first.
+    /// </summary>
+    public async Task LoadAppsAsync()
+    {
+        await GameLibraryService.LoadGamesInfoAsync();
+        await AppSelectionService.AutoSelectGameAsync(GameLibraryService);
     }
 
     /// <summary>

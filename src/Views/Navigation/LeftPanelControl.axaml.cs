@@ -27,6 +27,16 @@ public partial class LeftPanelControl : UserControl
         }
     }
 
+    private void PrimaryExecutable_Click(object sender, RoutedEventArgs e)
+    {
+        (TopLevel.GetTopLevel(this) as MainWindow)?.GameEnvironmentService?.UpdateSelectedExecutable(false);
+    }
+
+    private void SecondaryExecutable_Click(object sender, RoutedEventArgs e)
+    {
+        (TopLevel.GetTopLevel(this) as MainWindow)?.GameEnvironmentService?.UpdateSelectedExecutable(true);
+    }
+
     private async void PlayButton_Click(object sender, RoutedEventArgs e)
     {
         if (TopLevel.GetTopLevel(this) is MainWindow { GameLaunchManager: not null } mainWindow)

@@ -1,0 +1,153 @@
+using System.Linq;
+using Avalonia.Headless.XUnit;
+using GameLauncher.Domain.Apps;
+using GameLauncher.Models;
+using GameLauncher.Services.Monitor;
+using Xunit;
+
+namespace GameLauncher.Tests;
+
+public class AppSelectionTests
+{
+    private static string GamesFile => Path.Combine(Utility.GetDataDirectory(), "games.json");
+
+    private static MainWindow StartedWindow()
+    {
+        var window = TestApp.MainWindow();
+        TestApp.WaitFor(() => window.CurrentApp != null && !window.LeftPanelLoading.IsVisible);
+        return window;
+    }
+
+    private static void SaveEnvironmentChoice(long environmentId)
+    {
+        SettingsManager.Settings.LastSelectedEnvironmentPerApp[1] = environmentId;
+        SettingsManager.SaveSettings();
+    }
+
+    [AvaloniaFact]
+    public async Task Loading_the_apps_restores_the_environment_links_a_legacy_install_and_falls_back_to_games_json()
+    {
+        var window = StartedWindow();
+        string legacy = Path.Combine(TestApp.Root, "legacy-install");
+        Directory.CreateDirectory(legacy);
+        foreach (var file in new[] { "SampleGame.sh", "App_version.data" })
+        {
+            File.Copy(Path.Combine(TestServer.SampleData(), "users/sample-user/Apps/1/Builds/101/Files", file), Path.Combine(legacy, file), true);
+        }
+        File.WriteAllText(GamesFile, $$"""[{ "App": { "Id": 1, "Environments": [] }, "InstallPath": "{{legacy}}" }]""");
+        SaveEnvironmentChoice(11);
+
+        await window.LoadAppsAsync();
+
+        var production = window.GameEnvironmentService.CurrentSelectedEnvironment;
+        Assert.Equal(new[] { "Sample Game", "Sample Link App" }, window.GameLibraryService.AvailableGames.Select(g => g.App.Title));
+        Assert.Equal("Production", production.Name);
+        Assert.Equal(legacy, production.InstallPath);
+        Assert.True(production.IsInstalled);
+        Assert.Contains(legacy, File.ReadAllText(GamesFile));
+        Assert.Equal("Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
+        Assert.True(window.LeftPanelVM.RegionVersionTextVisible);
+
+        SaveEnvironmentChoice(12);
+        using (var unreachable = new TestServer())
+        {
+            TestApp.UseBackend(unreachable);
+        }
+        try
+        {
+            await window.LoadAppsAsync();
+        }
+        finally
+        {
+            TestApp.UseBackend(TestApp.Backend);
+        }
+
+        Assert.Equal(2, window.GameLibraryService.AvailableGames.Count);
+        Assert.Equal("Beta", window.GameEnvironmentService.CurrentSelectedEnvironment.Name);
+        Assert.Equal("Beta", window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment.SelectionBoxItem);
+        Assert.False(window.LeftPanelVM.RegionVersionTextVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task Picking_an_environment_switches_to_it_and_stores_the_choice()
+    {
+        var window = StartedWindow();
+        SaveEnvironmentChoice(11);
+        await window.LoadAppsAsync();
+
+        window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment.SelectedIndex = 1;
+
+        TestApp.WaitFor(() => window.GameEnvironmentService.MainAppVersionInfoUrl.EndsWith("/Apps/1/Builds/102/VersionInfo.info"));
+        Assert.Equal("Beta", window.GameEnvironmentService.CurrentSelectedEnvironment.Name);
+        Assert.Contains("\"1\": 12", File.ReadAllText(Path.Combine(Utility.GetDataDirectory(), "settings.json")));
+        Assert.EndsWith(Path.Combine("Games", "1", "Beta"), window.GameEnvironmentService.MainAppDirectory);
+    }
+
+    [AvaloniaFact]
+    public async Task Version_text_prefers_the_cached_version_info_then_the_version_file_in_the_app_format()
+    {
+        var window = StartedWindow();
+        SaveEnvironmentChoice(11);
+        await window.LoadAppsAsync();
+        var versions = window.VersionDisplayService;
+        var app = window.CurrentApp.App;
+        string folder = Path.Combine(TestApp.Root, "version-rules");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "App_version.data"), "1.0.0.101\n");
+        string cached = DownloadMonitorService.GetVersionInfoCachePath("1", "11");
+        File.Delete(cached);
+
+        versions.UpdateRegionVersionDisplay(folder);
+        Assert.Equal("Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
+
+        app.VersionFormat = 1;
+        versions.UpdateRegionVersionDisplay(folder);
+        Assert.Equal("Build #101", window.LeftPanelVM.RegionVersionText);
+        app.VersionFormat = 0;
+
+        versions.SetCurrentRegion("EU");
+        versions.UpdateRegionVersionDisplay(Path.Combine(folder, "missing"));
+        Assert.Equal("EU - Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
+        versions.SetCurrentRegion(null);
+
+        GameLauncherCore.PatchUtils.SerializeVersionInfoToXML(new GameLauncherCore.VersionInfo { Version = "1.0.0.107" }, cached);
+        versions.UpdateRegionVersionDisplay(folder);
+        File.Delete(cached);
+        Assert.Equal("Version 1.0.0.107", window.LeftPanelVM.RegionVersionText);
+    }
+
+    [AvaloniaFact]
+    public async Task Social_icons_show_the_apps_links_else_the_launchers_and_take_the_apps_style()
+    {
+        var window = StartedWindow();
+        await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[0]);
+        var icons = window.TopNavigation.SocialMediaLinks;
+        var links = (ViewModels.UI.SocialMediaLinksViewModel)icons.DataContext;
+        TestApp.WaitFor(() => icons.DiscordIcon.Classes.Contains("SocialMediaGlassIcon"));
+
+        Assert.True(links.IsDiscordVisible && links.IsXVisible && links.IsYouTubeVisible);
+        Assert.False(links.IsFacebookVisible || links.IsCustomLinkVisible);
+
+        UpdateLauncherUrls(window, ("facebookUrl", "https://example.com/launcher-facebook"), ("discordUrl", "https://example.com/launcher-discord"));
+        await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[1]);
+
+        Assert.True(links.IsFacebookVisible && links.IsDiscordVisible);
+        Assert.False(links.IsXVisible);
+
+        window.CurrentApp.App.URLSettings.FacebookUrl = "";
+        window.TopNavigation.RefreshSocialMediaVisibility();
+        Assert.False(links.IsFacebookVisible);
+        UpdateLauncherUrls(window);
+    }
+
+    /// <summary>
+    /// The launcher's links as the news manifest hands them on; every other argument empty.
+    /// </summary>
+    private static void UpdateLauncherUrls(MainWindow window, params (string Name, string Url)[] urls)
+    {
+        var update = window.LauncherConfigService.GetType().GetMethod("UpdateUrls")!;
+        update.Invoke(window.LauncherConfigService, update.GetParameters()
+            .Select(p => p.ParameterType == typeof(bool) ? false : (object)urls.FirstOrDefault(u => u.Name == p.Name).Url)
+            .ToArray());
+    }
+}
