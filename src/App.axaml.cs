@@ -7,6 +7,7 @@ using Avalonia.Markup.Xaml;
 using GameLauncher.Services.Analytics;
 using GameLauncher.Services.Monitor;
 using GameLauncher.Services.Resilience;
+using GameLauncher.Services.Session;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace GameLauncher;
@@ -34,7 +35,10 @@ public partial class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             LogErrorToFile("App: Starting");
-            ServiceProvider = new ServiceCollection().AddLogging().BuildServiceProvider();
+            ServiceProvider = new ServiceCollection()
+                .AddLogging()
+                .AddSingleton<IUserSessionService, GuestSessionService>()
+                .BuildServiceProvider();
             AnalyticsService = new AnalyticsService(new HttpClient());
             DownloadMonitorService = new DownloadMonitorService();
 

@@ -4,6 +4,7 @@ using GameLauncher.Models.App;
 using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Services.App;
 using GameLauncher.Services.Configuration;
+using GameLauncher.Services.Environment;
 using GameLauncher.Services.Launcher;
 using GameLauncher.Services.Navigation;
 using GameLauncher.Services.News;
@@ -56,6 +57,10 @@ public partial class MainWindow : Window
         VersionDisplayService = new VersionDisplayService(this);
         AppVisualsService = new AppVisualsService(this);
         AppSelectionService = new AppSelectionService(this);
+        GameStatusManager = new AppStatusManager(this);
+        PatchingService = new PatchingService(this);
+        GameLaunchManager = new AppLaunchManager(new AppExecutionService(), this, GameLibraryService);
+        GameLaunchManager.SetMainWindow(this, ViewModel);
         NavigationService.Initialize(ViewModel);
         TopNavigation.SocialMediaLinks.SetMainWindow(this);
         TopNavigation.RefreshButton.RefreshClicked += async (_, _) => await LoadAppsAsync();

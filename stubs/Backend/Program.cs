@@ -81,11 +81,27 @@ app.Run(async ctx =>
     var type = types.TryGetContentType(file, out var t) ? t : isText ? "text/plain" : "application/octet-stream";
     if (isText)
         await Results.Text((await File.ReadAllTextAsync(file)).Replace("{BASE_URL}", baseUrl), type, Encoding.UTF8).ExecuteAsync(ctx);
+    else if (("/" + rel).Contains("/Files/") && HttpMethods.IsGet(req.Method))
+        await SendSlowly(ctx, file, type);
     else
         await Results.File(file, type, enableRangeProcessing: true).ExecuteAsync(ctx);
 });
 
 app.Run();
+
+// Build files go out at about 256 KB/s, as from a distant server, so that a download can be
+// watched, paused and resumed.
+async Task SendSlowly(HttpContext ctx, string file, string type)
+{
+    var data = await File.ReadAllBytesAsync(file);
+    ctx.Response.ContentType = type;
+    ctx.Response.ContentLength = data.Length;
+    for (int i = 0; i < data.Length; i += 16384)
+    {
+        await ctx.Response.Body.WriteAsync(data.AsMemory(i, Math.Min(16384, data.Length - i)), ctx.RequestAborted);
+        await Task.Delay(62, ctx.RequestAborted);
+    }
+}
 
 JsonObject Analytics(long id, bool hasLiked) => new()
 {

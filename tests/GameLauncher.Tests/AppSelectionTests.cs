@@ -11,13 +11,6 @@ public class AppSelectionTests
 {
     private static string GamesFile => Path.Combine(Utility.GetDataDirectory(), "games.json");
 
-    private static MainWindow StartedWindow()
-    {
-        var window = TestApp.MainWindow();
-        TestApp.WaitFor(() => window.CurrentApp != null && !window.LeftPanelLoading.IsVisible);
-        return window;
-    }
-
     private static void SaveEnvironmentChoice(long environmentId)
     {
         SettingsManager.Settings.LastSelectedEnvironmentPerApp[1] = environmentId;
@@ -27,7 +20,7 @@ public class AppSelectionTests
     [AvaloniaFact]
     public async Task Loading_the_apps_restores_the_environment_links_a_legacy_install_and_falls_back_to_games_json()
     {
-        var window = StartedWindow();
+        var window = await TestApp.Restart();
         string legacy = Path.Combine(TestApp.Root, "legacy-install");
         Directory.CreateDirectory(legacy);
         foreach (var file in new[] { "SampleGame.sh", "App_version.data" })
@@ -71,9 +64,7 @@ public class AppSelectionTests
     [AvaloniaFact]
     public async Task Picking_an_environment_switches_to_it_and_stores_the_choice()
     {
-        var window = StartedWindow();
-        SaveEnvironmentChoice(11);
-        await window.LoadAppsAsync();
+        var window = await TestApp.Restart();
 
         window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment.SelectedIndex = 1;
 
@@ -86,9 +77,7 @@ public class AppSelectionTests
     [AvaloniaFact]
     public async Task Version_text_prefers_the_cached_version_info_then_the_version_file_in_the_app_format()
     {
-        var window = StartedWindow();
-        SaveEnvironmentChoice(11);
-        await window.LoadAppsAsync();
+        var window = await TestApp.Restart();
         var versions = window.VersionDisplayService;
         var app = window.CurrentApp.App;
         string folder = Path.Combine(TestApp.Root, "version-rules");
@@ -119,7 +108,7 @@ public class AppSelectionTests
     [AvaloniaFact]
     public async Task Social_icons_show_the_apps_links_else_the_launchers_and_take_the_apps_style()
     {
-        var window = StartedWindow();
+        var window = await TestApp.Restart();
         await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[0]);
         var icons = window.TopNavigation.SocialMediaLinks;
         var links = (ViewModels.UI.SocialMediaLinksViewModel)icons.DataContext;

@@ -1,15 +1,25 @@
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
 using Avalonia.Threading;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using GameLauncher.Domain.Apps;
+using GameLauncher.Models;
+using GameLauncher.Models.Downloads;
 using GameLauncher.Models.Patcher;
+using GameLauncher.Views;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(GameLauncher.Tests.TestApp))]
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace GameLauncher.Tests;
@@ -57,6 +67,85 @@ internal static class TestApp
         var window = (MainWindow)desktop.MainWindow!;
         window.Show();
         return window;
+    }
+
+    /// <summary>
+    /// The App's main window after a fresh load of the apps, with nothing installed, nothing
+    /// cached and Sample Game on the given environment (11 Production, 12 Beta).
+    /// </summary>
+    public static async Task<MainWindow> Restart(long environmentId = 11)
+    {
+        var window = MainWindow();
+        WaitFor(() => window.CurrentApp != null && !window.LeftPanelLoading.IsVisible && !DownloadStateManager.Instance.HasActiveDownload());
+        foreach (var folder in new[] { "Games", "Cache" })
+        {
+            string path = Path.Combine(Utility.GetDataDirectory(), folder);
+            if (Directory.Exists(path))
+            {
+                Directory.Delete(path, true);
+            }
+        }
+        File.Delete(Path.Combine(Utility.GetDataDirectory(), "games.json"));
+        SettingsManager.Settings.LastSelectedEnvironmentPerApp[1] = environmentId;
+        window.GameEnvironmentService.IsSecondaryExecutableSelected = false;
+        window.GameLibraryService.CurrentApp = null;
+        await window.LoadAppsAsync();
+        WaitFor(() => window.CurrentApp.CurrentStatus != AppStatus.checkingForUpdates);
+        return window;
+    }
+
+    /// <summary>
+    /// Clicks the play button.
+    /// </summary>
+    public static void ClickPlay(MainWindow window)
+    {
+        window.LeftPanelContainer.PlayButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+    }
+
+    public static string InstallFolder(string environment = "Production")
+    {
+        return Path.Combine(Utility.GetDataDirectory(), "Games", "1", environment);
+    }
+
+    public static InstallWindow OpenInstallWindow(MainWindow window)
+    {
+        TestApp.ClickPlay(window);
+        InstallWindow installWindow = null;
+        TestApp.WaitFor(() => (installWindow = window.OwnedWindows.OfType<InstallWindow>().FirstOrDefault()) != null);
+        return installWindow;
+    }
+
+    public static void Confirm(InstallWindow installWindow)
+    {
+        TestApp.WaitFor(() => installWindow.InstallButton.IsEnabled);
+        installWindow.InstallButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+    }
+
+    public static async Task<MainWindow> Installed()
+    {
+        var window = await TestApp.Restart();
+        Confirm(OpenInstallWindow(window));
+        TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
+        return window;
+    }
+
+    public const string Build101 = "users/sample-user/Apps/1/Builds/101/";
+
+    /// <summary>
+    /// The test backend serves Production's build with these files changed (and the version).
+    /// </summary>
+    public static void ServeChangedBuild(string version, params (string Path, byte[] Data)[] files)
+    {
+        string versionInfo = File.ReadAllText(Path.Combine(TestServer.SampleData(), Build101, "VersionInfo.info"))
+            .Replace("{BASE_URL}", Backend.BaseUrl.TrimEnd('/'))
+            .Replace("<Version>1.0.0.101</Version>", $"<Version>{version}</Version>");
+        foreach (var (path, data) in files)
+        {
+            Backend.Files[Build101 + "Files/" + path] = data;
+            versionInfo = Regex.Replace(versionInfo, $@"<Path>{Regex.Escape(path)}</Path><Size>\d+</Size><Sha256>\w+",
+                $"<Path>{path}</Path><Size>{data.Length}</Size><Sha256>{Convert.ToHexStringLower(SHA256.HashData(data))}");
+        }
+        Backend.Files[Build101 + "VersionInfo.info"] = Encoding.UTF8.GetBytes(versionInfo);
     }
 
     public static void UseBackend(TestServer backend)

@@ -16,7 +16,9 @@ public class AppLaunchTokenContext
 public static class AppLaunchTokenService
 {
     /// <summary>
-    /// Null when no token can be issued.
+    /// Launch tokens are issued to a signed-in user by the sign-in service, which this launcher
+    /// does not include (GuestSessionService stands in for it): nobody is signed in, so there is
+    /// no token.
     /// </summary>
     public static Task<AppLaunchTokenContext> RequestTokenAsync(IUserSessionService sessionService)
     {

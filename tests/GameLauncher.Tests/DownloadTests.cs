@@ -1,0 +1,112 @@
+using System.Linq;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using GameLauncher.Models.Downloads;
+using GameLauncher.Models.Patcher;
+using GameLauncher.Views;
+using Xunit;
+
+namespace GameLauncher.Tests;
+
+public class DownloadTests
+{
+    [AvaloniaFact]
+    public async Task Install_shows_the_builds_size_and_folder_and_confirming_installs_it()
+    {
+        var window = await TestApp.Restart();
+        Assert.Equal("Install", window.PlayButtonVM.ButtonText);
+
+        var installWindow = TestApp.OpenInstallWindow(window);
+        TestApp.WaitFor(() => installWindow.InstallButton.IsEnabled);
+        var dialog = (ViewModels.Windows.InstallWindowViewModel)installWindow.DataContext;
+        Assert.Equal("2 MB", dialog.SizeText);
+        Assert.Equal(TestApp.InstallFolder(), dialog.InstallFolder);
+        TestApp.Confirm(installWindow);
+
+        TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
+        Assert.Equal("1.0.0.101", File.ReadAllText(Path.Combine(TestApp.InstallFolder(), "App_version.data")));
+        Assert.True(File.Exists(Path.Combine(TestApp.InstallFolder(), "Data", "assets.pak")));
+        Assert.True(window.GameEnvironmentService.CurrentSelectedEnvironment.IsInstalled);
+        Assert.Contains("\"IsInstalled\": true", File.ReadAllText(Path.Combine(Models.Utility.GetDataDirectory(), "games.json")));
+        Assert.Equal("Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
+        Assert.False(window.TopNavigation.DownloadBadge.IsVisible);
+        Assert.Contains(TestApp.Backend.Posts, p => p.Body.Contains("download-complete"));
+    }
+
+    [AvaloniaFact]
+    public async Task A_click_during_the_download_pauses_it_and_the_next_resumes_it()
+    {
+        var window = await TestApp.Restart();
+        TestApp.Backend.ChunkDelayMs = 20;
+        try
+        {
+            TestApp.Confirm(TestApp.OpenInstallWindow(window));
+            var monitor = ((App)Application.Current!).DownloadMonitorService;
+            TestApp.WaitFor(() => monitor.GetCurrentProgress().BytesDownloaded > 0 && window.PlayButtonVM.ButtonText == "Pause");
+            TestApp.WaitFor(() => window.ProgressIndicatorVM.OverallProgressBarVisible && window.TopNavigation.DownloadBadge.IsVisible);
+
+            TestApp.ClickPlay(window);
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Resume");
+            Assert.Equal(AppStatus.downloadingPaused, window.CurrentApp.CurrentStatus);
+            Assert.True(monitor.IsPaused());
+
+            TestApp.Backend.ChunkDelayMs = 0;
+            TestApp.ClickPlay(window);
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
+        }
+        finally
+        {
+            TestApp.Backend.ChunkDelayMs = 0;
+        }
+        Assert.True(window.GameEnvironmentService.CurrentSelectedEnvironment.IsInstalled);
+    }
+
+    [AvaloniaFact]
+    public async Task Switching_the_environment_during_a_download_cancels_it()
+    {
+        var window = await TestApp.Restart();
+        TestApp.Backend.ChunkDelayMs = 20;
+        try
+        {
+            TestApp.Confirm(TestApp.OpenInstallWindow(window));
+            TestApp.WaitFor(() => DownloadStateManager.Instance.HasActiveDownload());
+
+            window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment.SelectedIndex = 1;
+
+            TestApp.WaitFor(() => !DownloadStateManager.Instance.HasActiveDownload() && window.PlayButtonVM.ButtonText == "Install");
+        }
+        finally
+        {
+            TestApp.Backend.ChunkDelayMs = 0;
+        }
+        Assert.Equal("Beta", window.GameEnvironmentService.CurrentSelectedEnvironment.Name);
+        Assert.False(window.CurrentApp.App.Environments[0].IsInstalled);
+        Assert.False(File.Exists(Path.Combine(TestApp.InstallFolder(), "Data", "assets.pak")));
+    }
+
+    [AvaloniaFact]
+    public async Task A_newer_build_on_the_server_reads_Update_and_updating_fetches_only_the_changed_files()
+    {
+        var window = await TestApp.Installed();
+        TestApp.ServeChangedBuild("1.0.0.103", ("App_version.data", "1.0.0.103"u8.ToArray()));
+        try
+        {
+            int pakRequests = TestApp.Backend.Count(TestApp.Build101 + "Files/Data/assets.pak");
+            window.GameStatusManager.UpdateGameStatus();
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Update");
+
+            TestApp.Confirm(TestApp.OpenInstallWindow(window));
+
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
+            Assert.Equal("1.0.0.103", File.ReadAllText(Path.Combine(TestApp.InstallFolder(), "App_version.data")));
+            Assert.Equal(pakRequests, TestApp.Backend.Count(TestApp.Build101 + "Files/Data/assets.pak"));
+            Assert.Equal("Version 1.0.0.103", window.LeftPanelVM.RegionVersionText);
+        }
+        finally
+        {
+            TestApp.Backend.Files.Clear();
+        }
+    }
+}
