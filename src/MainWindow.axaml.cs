@@ -1,7 +1,10 @@
+using System.Linq;
 using System.Threading.Tasks;
+using Avalonia;
 using Avalonia.Controls;
 using GameLauncher.Models.App;
 using GameLauncher.Models.App.Interfaces;
+using GameLauncher.Models.News;
 using GameLauncher.Services.App;
 using GameLauncher.Services.Configuration;
 using GameLauncher.Services.Environment;
@@ -13,6 +16,9 @@ using GameLauncher.Services.UI;
 using GameLauncher.ViewModels;
 using GameLauncher.ViewModels.Navigation;
 using GameLauncher.ViewModels.UI;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
 
 namespace GameLauncher;
 
@@ -61,6 +67,11 @@ public partial class MainWindow : Window
         PatchingService = new PatchingService(this);
         GameLaunchManager = new AppLaunchManager(new AppExecutionService(), this, GameLibraryService);
         GameLaunchManager.SetMainWindow(this, ViewModel);
+        _newsService = new NewsService(new NewsUrlService(
+            App.ServiceProvider?.GetService<ILogger<NewsUrlService>>() ?? NullLogger<NewsUrlService>.Instance, LauncherConfigService));
+        _newsService.NewsFetched += (_, news) => ShowNews(news);
+        _newsService.ServerStatusChanged += (_, isOnline) =>
+            ((EnvironmentSelectorViewModel)LeftPanelContainer.EnvironmentSelector.DataContext).UpdateServerStatus(isOnline);
         NavigationService.Initialize(ViewModel);
         TopNavigation.SocialMediaLinks.SetMainWindow(this);
         TopNavigation.RefreshButton.RefreshClicked += async (_, _) => await LoadAppsAsync();
@@ -74,6 +85,38 @@ public partial class MainWindow : Window
     {
         await GameLibraryService.LoadGamesInfoAsync();
         await AppSelectionService.AutoSelectGameAsync(GameLibraryService);
+    }
+
+    /// <summary>
+    /// The fetched news: the slideshow, the alerts (critical ones in the top bar), the first sub
+    /// news below, and the launcher links that came with them.
+    /// </summary>
+    private void ShowNews(NewsContent news)
+    {
+        NewsSlideshow.ViewModel.SetNews(news.News);
+        AlertNotification.ViewModel.SetAlerts(news.Alerts.Where(a => a.AlertType != AlertType.CRITICAL));
+        NavBarNewsAlert.ViewModel.SetAlerts(news.Alerts.Where(a => a.AlertType == AlertType.CRITICAL));
+        Content_Inferior.Children.Clear();
+        foreach (var subNews in news.SubNews.Take(3))
+        {
+            var card = new Button
+            {
+                Width = 250,
+                Classes = { "GlassButtonStyle" },
+                Padding = new Thickness(12, 8),
+                Content = new StackPanel
+                {
+                    Children =
+                    {
+                        new TextBlock { Text = subNews.Title, FontWeight = Avalonia.Media.FontWeight.Bold, TextWrapping = Avalonia.Media.TextWrapping.Wrap },
+                        new TextBlock { Text = subNews.Summary, FontSize = 12, TextWrapping = Avalonia.Media.TextWrapping.Wrap }
+                    }
+                }
+            };
+            card.Click += (_, _) => NavigationService.Instance.NavigateToNewsDetail(subNews);
+            Content_Inferior.Children.Add(card);
+        }
+        TopNavigation.RefreshNavigationLinks(LauncherConfigService);
     }
 
     /// <summary>

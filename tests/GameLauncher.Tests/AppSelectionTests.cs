@@ -117,8 +117,9 @@ public class AppSelectionTests
         Assert.True(links.IsDiscordVisible && links.IsXVisible && links.IsYouTubeVisible);
         Assert.False(links.IsFacebookVisible || links.IsCustomLinkVisible);
 
-        UpdateLauncherUrls(window, ("facebookUrl", "https://example.com/launcher-facebook"), ("discordUrl", "https://example.com/launcher-discord"));
         await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[1]);
+        UpdateLauncherUrls(window, ("facebookUrl", "https://example.com/launcher-facebook"), ("discordUrl", "https://example.com/launcher-discord"));
+        window.TopNavigation.RefreshSocialMediaVisibility();
 
         Assert.True(links.IsFacebookVisible && links.IsDiscordVisible);
         Assert.False(links.IsXVisible);

@@ -39,6 +39,11 @@ internal sealed class TestServer : IDisposable
     public int ChunkDelayMs { get; set; }
 
     /// <summary>
+    /// The reply to a POST (path, body); "{}" when not set.
+    /// </summary>
+    public Func<string, string, string> PostReply { get; set; }
+
+    /// <summary>
     /// The stand-in backend's sample data in this repository.
     /// </summary>
     public static string SampleData([CallerFilePath] string file = "")
@@ -74,8 +79,9 @@ internal sealed class TestServer : IDisposable
         {
             if (context.Request.HttpMethod == "POST")
             {
-                Posts.Enqueue((path, await new StreamReader(context.Request.InputStream).ReadToEndAsync()));
-                await context.Response.OutputStream.WriteAsync("{}"u8.ToArray());
+                string body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+                Posts.Enqueue((path, body));
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(PostReply?.Invoke(path, body) ?? "{}"));
                 return;
             }
 

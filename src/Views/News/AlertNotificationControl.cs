@@ -1,9 +1,0 @@
-using Avalonia.Controls;
-using GameLauncher.ViewModels.News;
-
-namespace GameLauncher.Views.News;
-
-public class AlertNotificationControl : UserControl
-{
-    public AlertNotificationViewModel ViewModel { get; } = new();
-}
