@@ -119,6 +119,16 @@ public partial class MainWindow : Window
         TopNavigation.RefreshNavigationLinks(LauncherConfigService);
     }
 
+    private void Home_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        NavigationService.Instance.NavigateTo(NavigationPage.PatchAndNews);
+    }
+
+    private void Downloads_Click(object sender, Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        NavigationService.Instance.NavigateTo(NavigationPage.Downloads);
+    }
+
     /// <summary>
     /// While a game runs the launcher gets out of the way: the window is minimized.
     /// </summary>
