@@ -7,6 +7,7 @@ using GameLauncher.Models.App.Interfaces;
 using GameLauncher.Models.News;
 using GameLauncher.Services.App;
 using GameLauncher.Services.Configuration;
+using GameLauncher.Services.Dlc;
 using GameLauncher.Services.Environment;
 using GameLauncher.Services.Launcher;
 using GameLauncher.Services.Navigation;
@@ -44,6 +45,7 @@ public partial class MainWindow : Window
     public ILauncherConfigurationService LauncherConfigService { get; }
     public IAppVisualsService AppVisualsService { get; }
     public IAppSelectionService AppSelectionService { get; }
+    public IDlcService DlcService { get; } = new DlcService();
     public INewsService _newsService;
 
     public AppInfo CurrentApp => GameLibraryService?.CurrentApp;
@@ -63,6 +65,7 @@ public partial class MainWindow : Window
         VersionDisplayService = new VersionDisplayService(this);
         AppVisualsService = new AppVisualsService(this);
         AppSelectionService = new AppSelectionService(this);
+        AppSelectionService.GameSelected += async (_, appInfo) => await LeftPanelContainer.DlcSection.LoadAsync(appInfo, DlcService);
         GameStatusManager = new AppStatusManager(this);
         PatchingService = new PatchingService(this);
         GameLaunchManager = new AppLaunchManager(new AppExecutionService(), this, GameLibraryService);

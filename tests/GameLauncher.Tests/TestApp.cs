@@ -77,7 +77,7 @@ internal static class TestApp
     {
         var window = MainWindow();
         WaitFor(() => window.CurrentApp != null && !window.LeftPanelLoading.IsVisible && !DownloadStateManager.Instance.HasActiveDownload());
-        foreach (var folder in new[] { "Games", "Cache" })
+        foreach (var folder in new[] { "Games", "Cache", "Dlc" })
         {
             string path = Path.Combine(Utility.GetDataDirectory(), folder);
             if (Directory.Exists(path))

@@ -80,9 +80,12 @@ public class DlcInfo : ReactiveObject
     public bool HasInteractionUrl => !string.IsNullOrWhiteSpace(Dlc?.InteractionUrl);
 
     /// <summary>
-    /// The size in binary megabytes or gigabytes, e.g. "12.5 MB".
+    /// The size in binary units, e.g. "12.5 MB".
     /// </summary>
-    public string SizeText => FileSizeInBytes >= 1L << 30
-        ? $"{FileSizeInBytes / (double)(1L << 30):0.##} GB"
-        : $"{FileSizeInBytes / (double)(1L << 20):0.#} MB";
+    public string SizeText => FileSizeInBytes switch
+    {
+        >= 1L << 30 => $"{FileSizeInBytes / (double)(1L << 30):0.##} GB",
+        >= 1L << 20 => $"{FileSizeInBytes / (double)(1L << 20):0.#} MB",
+        _ => $"{FileSizeInBytes / 1024.0:0.#} KB"
+    };
 }
