@@ -62,6 +62,27 @@ public class AppSelectionTests
     }
 
     [AvaloniaFact]
+    public async Task Locating_an_existing_installation_makes_it_the_environments_install_folder()
+    {
+        var window = await TestApp.Restart();
+        Assert.True(window.LeftPanelVM.AlreadyInstalledContentVisible);
+        string located = Path.Combine(TestApp.Root, "located-install");
+        Directory.CreateDirectory(located);
+        File.WriteAllText(Path.Combine(located, "App_version.data"), "1.0.0.101");
+
+        await window.LeftPanelContainer.LocateGameAsync(located);
+        Assert.Null(window.GameEnvironmentService.CurrentSelectedEnvironment.InstallPath);
+
+        File.WriteAllText(Path.Combine(located, "SampleGame.sh"), "#!/bin/sh\n");
+        await window.LeftPanelContainer.LocateGameAsync(located);
+
+        Assert.Equal(located, window.GameEnvironmentService.CurrentSelectedEnvironment.InstallPath);
+        Assert.True(window.GameEnvironmentService.CurrentSelectedEnvironment.IsInstalled);
+        Assert.False(window.LeftPanelVM.AlreadyInstalledContentVisible);
+        Assert.Contains(located, File.ReadAllText(GamesFile));
+    }
+
+    [AvaloniaFact]
     public async Task Picking_an_environment_switches_to_it_and_stores_the_choice()
     {
         var window = await TestApp.Restart();

@@ -1,5 +1,8 @@
 using Avalonia.Controls;
+using System.Linq;
+using System.Threading.Tasks;
 using Avalonia.Interactivity;
+using Avalonia.Platform.Storage;
 using GameLauncher.ViewModels.Navigation;
 
 namespace GameLauncher.Views.Navigation;
@@ -24,6 +27,26 @@ public partial class LeftPanelControl : UserControl
         {
             var environment = mainWindow.GameEnvironmentService?.CurrentSelectedEnvironment;
             viewModel.AlreadyInstalledContentVisible = environment?.AppBuildId != null && !environment.IsInstalled;
+        }
+    }
+
+    private async void Locate_Click(object sender, RoutedEventArgs e)
+    {
+        var folders = await TopLevel.GetTopLevel(this)!.StorageProvider.OpenFolderPickerAsync(
+            new FolderPickerOpenOptions { Title = (DataContext as LeftPanelViewModel)?.LocateTheGameText });
+        await LocateGameAsync(folders.FirstOrDefault()?.TryGetLocalPath());
+    }
+
+    /// <summary>
+    /// A folder that holds the game becomes the selected environment's install folder.
+    /// </summary>
+    public async Task LocateGameAsync(string path)
+    {
+        if (TopLevel.GetTopLevel(this) is MainWindow { CurrentApp: { } appInfo } mainWindow && appInfo.IsValidGameInstallation(path))
+        {
+            appInfo.SetInstallPathForEnvironment(mainWindow.GameEnvironmentService.CurrentSelectedEnvironment, path);
+            mainWindow.GameLibraryService.SaveGamesInfo();
+            await mainWindow.AppSelectionService.SelectGameAsync(appInfo);
         }
     }
 
