@@ -109,4 +109,53 @@ public class DownloadTests
             TestApp.Backend.Files.Clear();
         }
     }
+
+    [AvaloniaFact]
+    public async Task The_install_dialog_reads_NoBuild_for_a_missing_build_and_Error_for_an_unreadable_one()
+    {
+        var window = await TestApp.Restart();
+        var missing = new ViewModels.Windows.InstallWindowViewModel(window.CurrentApp, TestApp.Backend.BaseUrl + "users/sample-user/Apps/1/Builds/999/VersionInfo.info", "");
+        TestApp.Backend.Files["broken/VersionInfo.info"] = "<VersionInfo><Files>"u8.ToArray();
+        var broken = new ViewModels.Windows.InstallWindowViewModel(window.CurrentApp, TestApp.Backend.BaseUrl + "broken/VersionInfo.info", "");
+        try
+        {
+            await missing.LoadAsync();
+            await broken.LoadAsync();
+        }
+        finally
+        {
+            TestApp.Backend.Files.Clear();
+        }
+
+        Assert.Equal(ViewModels.Windows.InstallState.NoBuild, missing.State);
+        Assert.Equal(ViewModels.Windows.InstallState.Error, broken.State);
+        Assert.False(missing.IsReady || broken.IsReady);
+    }
+
+    [AvaloniaFact]
+    public async Task The_control_panel_and_a_missing_build_decide_the_status_before_the_installation()
+    {
+        var window = await TestApp.Restart();
+        var app = window.CurrentApp.App;
+
+        app.ControlPanelSettings.MaintenanceMode = true;
+        app.ControlPanelSettings.AlertMessage = "Back at noon";
+        window.GameStatusManager.UpdateGameStatus();
+        Assert.Equal("Maintenance", window.PlayButtonVM.ButtonText);
+        Assert.Equal("Back at noon", window.StatusTextVM.StatusText);
+
+        app.ControlPanelSettings.IsEnabled = false;
+        window.GameStatusManager.UpdateGameStatus();
+        Assert.Equal(AppStatus.disabled, window.CurrentApp.CurrentStatus);
+
+        app.ControlPanelSettings = new API.Models.AppModel.AppControlPanelSettings();
+        window.GameEnvironmentService.CurrentSelectedEnvironment.AppBuildId = null;
+        window.GameStatusManager.UpdateGameStatus();
+        Assert.Equal("Unavailable", window.PlayButtonVM.ButtonText);
+        Assert.True(window.StatusTextVM.StatusTextVisible);
+
+        window.GameEnvironmentService.CurrentSelectedEnvironment.AppBuildId = 101;
+        window.GameStatusManager.UpdateGameStatus();
+        Assert.Equal("Install", window.PlayButtonVM.ButtonText);
+    }
 }
