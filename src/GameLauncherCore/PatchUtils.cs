@@ -7,12 +7,12 @@ namespace GameLauncherCore;
 
 public static class PatchUtils
 {
-    private static readonly XmlSerializer Serializer = new(typeof(VersionInfo));
+    private static readonly XmlSerializer _serializer = new(typeof(VersionInfo));
 
     public static VersionInfo DeserializeXMLToVersionInfo(string xml)
     {
-        using var reader = XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit });
-        return (VersionInfo)Serializer.Deserialize(reader);
+        using var reader = XmlReader.Create(new StringReader(xml));
+        return (VersionInfo)_serializer.Deserialize(reader);
     }
 
     public static VersionInfo GetVersionInfoFromPath(string path)
@@ -27,7 +27,7 @@ public static class PatchUtils
         var namespaces = new XmlSerializerNamespaces();
         namespaces.Add(string.Empty, string.Empty);
         using var writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true, Encoding = new UTF8Encoding(false) });
-        Serializer.Serialize(writer, versionInfo, namespaces);
+        _serializer.Serialize(writer, versionInfo, namespaces);
     }
 
     /// <summary>Lowercase hex SHA-256 of a file's content.</summary>

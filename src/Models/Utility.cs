@@ -20,7 +20,7 @@ public static class Utility
     /// </summary>
     public static string GetDataDirectory()
     {
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "GameLauncher");
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "GameLauncher");
     }
 
     public static string GetAppDataCacheDirectory()

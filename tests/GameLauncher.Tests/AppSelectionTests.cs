@@ -83,7 +83,7 @@ public class AppSelectionTests
     }
 
     [AvaloniaFact]
-    public async Task Picking_an_environment_switches_to_it_and_stores_the_choice()
+    public async Task Picking_an_environment_switches_to_it_with_its_news_and_stores_the_choice()
     {
         var window = await TestApp.Restart();
 
@@ -93,37 +93,29 @@ public class AppSelectionTests
         Assert.Equal("Beta", window.GameEnvironmentService.CurrentSelectedEnvironment.Name);
         Assert.Contains("\"1\": 12", File.ReadAllText(Path.Combine(Utility.GetDataDirectory(), "settings.json")));
         Assert.EndsWith(Path.Combine("Games", "1", "Beta"), window.GameEnvironmentService.MainAppDirectory);
+        TestApp.WaitFor(() => window.NewsSlideshow.ViewModel.CurrentNews?.Title == "Beta 1.1 preview");
+        Assert.Equal("Beta builds may be unstable", Assert.Single(window.NavBarNewsAlert.ViewModel.Alerts).Title);
+        Assert.Single(window.Content_Inferior.Children);
     }
 
     [AvaloniaFact]
-    public async Task Version_text_prefers_the_cached_version_info_then_the_version_file_in_the_app_format()
+    public async Task The_installed_environments_version_text_prefers_its_cached_version_info_then_its_version_file_in_the_apps_format()
     {
-        var window = await TestApp.Restart();
-        var versions = window.VersionDisplayService;
-        var app = window.CurrentApp.App;
-        string folder = Path.Combine(TestApp.Root, "version-rules");
-        Directory.CreateDirectory(folder);
-        File.WriteAllText(Path.Combine(folder, "App_version.data"), "1.0.0.101\n");
-        string cached = DownloadMonitorService.GetVersionInfoCachePath("1", "11");
-        File.Delete(cached);
+        var window = await TestApp.Installed();
+        var app = window.CurrentApp;
+        File.WriteAllText(Path.Combine(TestApp.InstallFolder(), "App_version.data"), "1.0.0.107\n");
 
-        versions.UpdateRegionVersionDisplay(folder);
+        await window.AppSelectionService.SelectGameAsync(app);
         Assert.Equal("Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
 
-        app.VersionFormat = 1;
-        versions.UpdateRegionVersionDisplay(folder);
-        Assert.Equal("Build #101", window.LeftPanelVM.RegionVersionText);
-        app.VersionFormat = 0;
-
-        versions.SetCurrentRegion("EU");
-        versions.UpdateRegionVersionDisplay(Path.Combine(folder, "missing"));
-        Assert.Equal("EU - Version 1.0.0.101", window.LeftPanelVM.RegionVersionText);
-        versions.SetCurrentRegion(null);
-
-        GameLauncherCore.PatchUtils.SerializeVersionInfoToXML(new GameLauncherCore.VersionInfo { Version = "1.0.0.107" }, cached);
-        versions.UpdateRegionVersionDisplay(folder);
-        File.Delete(cached);
+        File.Delete(DownloadMonitorService.GetVersionInfoCachePath("1", "11"));
+        await window.AppSelectionService.SelectGameAsync(app);
         Assert.Equal("Version 1.0.0.107", window.LeftPanelVM.RegionVersionText);
+
+        app.App.VersionFormat = 1;
+        await window.AppSelectionService.SelectGameAsync(app);
+        app.App.VersionFormat = 0;
+        Assert.Equal("Build #107", window.LeftPanelVM.RegionVersionText);
     }
 
     [AvaloniaFact]

@@ -1,7 +1,10 @@
 using System.Linq;
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using GameLauncher.Models.Dlc;
-using GameLauncher.ViewModels.Windows;
+using GameLauncher.Views.Windows;
 using Xunit;
 
 namespace GameLauncher.Tests;
@@ -11,20 +14,30 @@ public class DlcTests
     private static string MapPackFolder => Path.Combine(TestApp.InstallFolder(), "Maps", "MapPack");
 
     /// <summary>
-    /// The DLC manager as its window sets it up, answering confirmations and folder choices with
-    /// the given replies, and the questions asked.
+    /// The DLC manager as the left panel's Manage button opens it, loaded.
     /// </summary>
-    private static async Task<(DlcManagerWindowViewModel Manager, List<string> Asked)> OpenManager(MainWindow window, bool confirm = true, string folder = null)
+    private static DlcManagerWindow OpenManager(MainWindow window)
     {
-        var asked = new List<string>();
-        var manager = new DlcManagerWindowViewModel(window.CurrentApp, window.DlcService);
-        manager.ConfirmInteraction.RegisterHandler(context => { asked.Add(context.Input); context.SetOutput(confirm); });
-        manager.ShowFolderPicker.RegisterHandler(context => { asked.Add("folder"); context.SetOutput(folder); });
-        await manager.LoadDlcAsync();
-        return (manager, asked);
+        TestApp.WaitFor(() => window.LeftPanelContainer.DlcSection.ViewModel.HasDlc);
+        window.LeftPanelContainer.DlcSection.ManageButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        DlcManagerWindow manager = null;
+        TestApp.WaitFor(() => (manager = window.OwnedWindows.OfType<DlcManagerWindow>().FirstOrDefault()) != null && manager.ViewModel.DlcItems.Count == 2);
+        return manager;
     }
 
-    private static DlcInfo Item(DlcManagerWindowViewModel manager, string title) => manager.DlcItems.Single(d => d.Dlc.Title == title);
+    /// <summary>
+    /// Answers the manager's confirmation dialog with Yes or No; returns its question.
+    /// </summary>
+    private static string Answer(DlcManagerWindow manager, bool yes)
+    {
+        Window dialog = null;
+        TestApp.WaitFor(() => (dialog = manager.OwnedWindows.FirstOrDefault()) != null);
+        var content = dialog.GetLogicalDescendants().ToList();
+        content.OfType<Button>().Single(b => (string)b.Content == (yes ? "Yes" : "No")).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        return content.OfType<TextBlock>().First().Text;
+    }
+
+    private static DlcInfo Item(DlcManagerWindow manager, string title) => manager.ViewModel.DlcItems.Single(d => d.Dlc.Title == title);
 
     [AvaloniaFact]
     public async Task The_left_panel_shows_the_games_dlc_and_their_count()
@@ -42,24 +55,28 @@ public class DlcTests
     public async Task Enabling_a_subfolder_dlc_installs_it_in_the_game_disabling_removes_it_and_the_state_is_kept()
     {
         var window = await TestApp.Restart();
-        var (manager, asked) = await OpenManager(window);
+        var manager = OpenManager(window);
         var mapPack = Item(manager, "Map Pack");
 
         mapPack.IsEnabled = true;
+        Assert.Equal("Do you want to download and install 'Map Pack'?", Answer(manager, true));
         TestApp.WaitFor(() => mapPack.IsInstalled);
 
         Assert.Equal("Sample Game map: desert\n", File.ReadAllText(Path.Combine(MapPackFolder, "desert.map")));
-        Assert.Equal("Do you want to download and install 'Map Pack'?", Assert.Single(asked));
-        var (reopened, _) = await OpenManager(window);
-        Assert.True(Item(reopened, "Map Pack").IsInstalled && Item(reopened, "Map Pack").IsEnabled);
+        manager.Close();
+        manager = OpenManager(window);
+        mapPack = Item(manager, "Map Pack");
+        Assert.True(mapPack.IsInstalled && mapPack.IsEnabled);
 
         mapPack.IsEnabled = false;
+        Assert.StartsWith("Do you want to uninstall 'Map Pack'?", Answer(manager, true));
         TestApp.WaitFor(() => !mapPack.IsInstalled);
 
-        Assert.StartsWith("Do you want to uninstall 'Map Pack'?", asked[1]);
         Assert.False(Directory.Exists(MapPackFolder));
-        (reopened, _) = await OpenManager(window);
-        Assert.False(Item(reopened, "Map Pack").IsInstalled);
+        manager.Close();
+        manager = OpenManager(window);
+        Assert.False(Item(manager, "Map Pack").IsInstalled);
+        manager.Close();
     }
 
     [AvaloniaFact]
@@ -67,27 +84,32 @@ public class DlcTests
     {
         var window = await TestApp.Restart();
         string chosen = Path.Combine(TestApp.Root, "chosen-" + Guid.NewGuid().ToString("N"));
-        var (manager, asked) = await OpenManager(window, folder: chosen);
+        var manager = OpenManager(window);
+        // The headless platform has no folder picker: the test chooses the folder.
+        manager.ViewModel.ShowFolderPicker.RegisterHandler(context => context.SetOutput(chosen));
         var soundtrack = Item(manager, "Soundtrack");
 
         soundtrack.IsEnabled = true;
+        Assert.Equal("Do you want to download and install 'Soundtrack'?", Answer(manager, true));
         TestApp.WaitFor(() => soundtrack.IsInstalled);
 
-        Assert.Equal(new[] { "Do you want to download and install 'Soundtrack'?", "folder" }, asked);
         Assert.True(File.Exists(Path.Combine(chosen, "soundtrack", "track01.txt")));
+        manager.Close();
     }
 
     [AvaloniaFact]
     public async Task Declining_the_confirmation_puts_the_toggle_back()
     {
         var window = await TestApp.Restart();
-        var (manager, asked) = await OpenManager(window, confirm: false);
+        var manager = OpenManager(window);
         var mapPack = Item(manager, "Map Pack");
 
         mapPack.IsEnabled = true;
+        Answer(manager, false);
 
-        TestApp.WaitFor(() => asked.Count == 1 && !mapPack.IsEnabled);
+        TestApp.WaitFor(() => !mapPack.IsEnabled);
         Assert.False(mapPack.IsInstalled);
         Assert.False(Directory.Exists(MapPackFolder));
+        manager.Close();
     }
 }

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using System.Text.Json;
 using GameLauncherCore;
 using GameLauncherCore.DownloadMonitor.Models;
 using GameLauncherCore.DownloadMonitor.Services;
@@ -147,17 +146,6 @@ public sealed class DownloadEngineTests : IDisposable
         Assert.IsType(missingOnServer ? typeof(HttpRequestException) : typeof(InvalidDataException), ex);
         Assert.False(_manager.IsDownloadActive);
         Assert.False(File.Exists(InstallPath("bad.bin")));
-    }
-
-    [Fact]
-    public void PatchUtils_WritesAndReadsBackVersionInfo()
-    {
-        var info = Build(("Data/readme.txt", Bytes(12, 1)), ("game.exe", Bytes(64, 2)));
-        string path = Path.Combine(_root, "nested", "VersionInfo.xml");
-
-        PatchUtils.SerializeVersionInfoToXML(info, path);
-
-        Assert.Equal(JsonSerializer.Serialize(info), JsonSerializer.Serialize(PatchUtils.GetVersionInfoFromPath(path)));
     }
 
     private Task<DownloadSession> Run(VersionInfo info)

@@ -111,6 +111,61 @@ public class DownloadTests
     }
 
     [AvaloniaFact]
+    public async Task A_cancelled_update_leaves_the_installed_build_counting()
+    {
+        var window = await TestApp.Installed();
+        TestApp.ServeChangedBuild("1.0.0.103", ("App_version.data", "1.0.0.103"u8.ToArray()), ("Data/assets.pak", new byte[1_000_000]));
+        TestApp.Backend.ChunkDelayMs = 20;
+        try
+        {
+            window.GameStatusManager.UpdateGameStatus();
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Update");
+            TestApp.Confirm(TestApp.OpenInstallWindow(window));
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Pause");
+
+            var environments = window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment;
+            environments.SelectedIndex = 1;
+            TestApp.WaitFor(() => !DownloadStateManager.Instance.HasActiveDownload() && window.PlayButtonVM.ButtonText == "Install");
+            environments.SelectedIndex = 0;
+
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Update" && window.LeftPanelVM.RegionVersionText == "Version 1.0.0.101");
+        }
+        finally
+        {
+            TestApp.Backend.ChunkDelayMs = 0;
+            TestApp.Backend.Files.Clear();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task A_download_shows_in_the_left_panel_under_its_own_app_only_and_the_downloads_page_names_its_environment()
+    {
+        var window = await TestApp.Restart(12);
+        var games = window.GameLibraryService.AvailableGames;
+        TestApp.Backend.ChunkDelayMs = 20;
+        try
+        {
+            TestApp.Confirm(TestApp.OpenInstallWindow(window));
+            TestApp.WaitFor(() => window.ProgressIndicatorVM.OverallProgressBarVisible);
+            Assert.True(window.LeftPanelContainer.ProgressArea.IsVisible);
+
+            await window.AppSelectionService.SelectGameAsync(games[1]);
+            Assert.False(window.LeftPanelContainer.ProgressArea.IsVisible);
+            window.DownloadsButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Assert.Equal("Sample Game - Beta", window.DownloadsPageContent.DownloadTitle.Text);
+            window.HomeButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+            await window.AppSelectionService.SelectGameAsync(games[0]);
+            Assert.True(window.LeftPanelContainer.ProgressArea.IsVisible);
+            await window.PatchingService.CancelDownloadAndCleanupAsync();
+        }
+        finally
+        {
+            TestApp.Backend.ChunkDelayMs = 0;
+        }
+    }
+
+    [AvaloniaFact]
     public async Task The_install_dialog_reads_NoBuild_for_a_missing_build_and_Error_for_an_unreadable_one()
     {
         var window = await TestApp.Restart();

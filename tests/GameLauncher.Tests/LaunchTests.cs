@@ -128,9 +128,23 @@ public class LaunchTests
         await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[1]);
         Assert.Equal("Open", window.PlayButtonVM.ButtonText);
 
-        TestApp.ClickPlay(window);
+        // The system's URL opener, here one that notes the URL it is given.
+        string bin = Path.Combine(TestApp.Root, "opener");
+        string opened = Path.Combine(bin, "opened.txt");
+        Directory.CreateDirectory(bin);
+        File.WriteAllText(Path.Combine(bin, "xdg-open"), $"#!/bin/sh\necho \"$1\" > \"{opened}\"\n");
+        File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        string path = Environment.GetEnvironmentVariable("PATH");
+        Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
+        try
+        {
+            TestApp.ClickPlay(window);
 
-        TestApp.WaitFor(() => File.ReadAllText(Path.Combine(Models.Utility.GetDataDirectory(), "Logs", "launcher.log"))
-            .Contains("Game is link-only, opening URL: https://example.com/sample-link-app"));
+            TestApp.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Trim() == "https://example.com/sample-link-app");
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
     }
 }

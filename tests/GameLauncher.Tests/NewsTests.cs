@@ -20,16 +20,10 @@ public class NewsTests
         Assert.Empty(window.NavBarNewsAlert.ViewModel.Alerts);
         Assert.Equal(2, window.Content_Inferior.Children.Count);
         Assert.Equal("https://example.com/sample-game/patch-notes/production", window.LauncherConfigService.PatchNotesUrl);
-
-        window.LeftPanelContainer.EnvironmentSelector.DropdownEnvironment.SelectedIndex = 1;
-
-        TestApp.WaitFor(() => slideshow.CurrentNews?.Title == "Beta 1.1 preview");
-        Assert.Equal("Beta builds may be unstable", Assert.Single(window.NavBarNewsAlert.ViewModel.Alerts).Title);
-        Assert.Single(window.Content_Inferior.Children);
     }
 
     [AvaloniaFact]
-    public async Task A_news_item_opens_its_detail_counts_a_view_toggles_the_like_and_Back_returns()
+    public async Task A_news_item_opens_its_detail_counts_a_view_its_Like_button_follows_the_server_and_Back_returns()
     {
         var window = await TestApp.Restart();
         var liked = false;
@@ -44,8 +38,10 @@ public class NewsTests
         };
         try
         {
-            NavigationService.Instance.NavigateToNewsDetail(window.NewsSlideshow.ViewModel.CurrentNews);
+            var news = window.NewsSlideshow.ViewModel.CurrentNews;
+            NavigationService.Instance.NavigateToNewsDetail(news);
             var detail = window.NewsDetailView.ViewModel;
+            var like = window.NewsDetailView.LikeButton;
 
             TestApp.WaitFor(() => detail.ViewCount == 1);
             Assert.True(window.NewsDetailView.IsVisible);
@@ -53,16 +49,20 @@ public class NewsTests
             Assert.StartsWith("# Sample Game 1.0", detail.Markdown.MarkdownContent);
             Assert.Contains(TestApp.Backend.Posts, p => p.Path == "news/analytics/track-view" && p.Body.Contains("\"NewsId\":101"));
 
-            await detail.ToggleLikeAsync();
-            Assert.True(detail.HasLiked);
-            Assert.Equal(1, detail.LikeCount);
-            await detail.ToggleLikeAsync();
-            Assert.False(detail.HasLiked);
-            Assert.Equal(0, detail.LikeCount);
+            TestApp.MouseClick(like);
+            TestApp.WaitFor(() => (string)like.Content == "Like (1)");
+            Assert.True(like.IsChecked);
 
             NavigationService.Instance.NavigateBackFromNewsDetail();
             TestApp.WaitFor(() => window.NewsSlideshow.IsVisible);
             Assert.True(window.BottomGlassPanel.IsVisible && window.PinnedSubNewsContainer.IsVisible);
+
+            NavigationService.Instance.NavigateToNewsDetail(news);
+            TestApp.WaitFor(() => TestApp.Backend.Posts.Count(p => p.Path == "news/analytics/track-view") == 2 && like.IsChecked == false);
+            TestApp.MouseClick(like);
+            TestApp.WaitFor(() => (string)like.Content == "Like (0)");
+            Assert.False(like.IsChecked);
+            NavigationService.Instance.NavigateBackFromNewsDetail();
         }
         finally
         {

@@ -102,6 +102,17 @@ internal static class TestApp
         window.LeftPanelContainer.PlayButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
     }
 
+    /// <summary>
+    /// Clicks the control with the mouse, as a player does.
+    /// </summary>
+    public static void MouseClick(Control control)
+    {
+        var window = TopLevel.GetTopLevel(control)!;
+        var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(point, Avalonia.Input.MouseButton.Left);
+        window.MouseUp(point, Avalonia.Input.MouseButton.Left);
+    }
+
     public static string InstallFolder(string environment = "Production")
     {
         return Path.Combine(Utility.GetDataDirectory(), "Games", "1", environment);

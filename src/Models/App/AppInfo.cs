@@ -60,11 +60,6 @@ public class AppInfo
     public void SetInstallPathForEnvironment(AppEnvironmentDto environment, string path)
     {
         environment.InstallPath = path;
-        var own = App.Environments.FirstOrDefault(e => e.Id == environment.Id);
-        if (own != null)
-        {
-            own.InstallPath = path;
-        }
     }
 
     /// <summary>

@@ -449,6 +449,7 @@ namespace GameLauncher.Models.App
                 if (launchResult.Success)
                 {
                     App.LogErrorToFile("[LAUNCH_MANAGER] Game launched successfully");
+                    _ = App.AnalyticsService?.TrackAppLaunchAsync(currentGame.App.Id, currentGame.App.Title);
 
                     // Set status to playing
                     currentGame.UpdateGameStatus(AppStatus.playing, 0, "Playing");

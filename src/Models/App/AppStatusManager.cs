@@ -69,13 +69,13 @@ public class AppStatusManager : IAppStatusManager
         _mainWindow.TopNavigation.UpdateDownloadBadge(false);
     }
 
+    /// <summary>
+    /// The left panel's progress shows the download under the downloading app only.
+    /// </summary>
     public void EnsureDownloadUIHiddenForOtherGames()
     {
         var downloading = DownloadStateManager.Instance.CurrentDownloadingGame;
-        if (downloading == null || downloading.App.Id != _mainWindow.CurrentApp?.App.Id)
-        {
-            _mainWindow.ProgressIndicatorVM.OverallProgressBarVisible = false;
-        }
+        _mainWindow.LeftPanelContainer.ProgressArea.IsVisible = downloading == null || downloading.App.Id == _mainWindow.CurrentApp?.App.Id;
     }
 
     public void RefreshPlayButtonLanguage()
@@ -92,6 +92,7 @@ public class AppStatusManager : IAppStatusManager
             return;
         }
 
+        EnsureDownloadUIHiddenForOtherGames();
         int check = ++_checkNumber;
         var status = DecideStatus(appInfo, environment);
         if (status == AppStatus.checkingForUpdates)

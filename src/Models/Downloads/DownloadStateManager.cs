@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -23,6 +24,8 @@ public class DownloadStateManager
     public static DownloadStateManager Instance { get; } = new();
 
     public AppInfo CurrentDownloadingGame { get; set; }
+
+    public AppEnvironmentDto CurrentDownloadingEnvironment { get; private set; }
 
     public IDownloadProgressService ProgressService => _progressService;
 
@@ -52,13 +55,18 @@ public class DownloadStateManager
     /// Brings the environment's folder up to date with the build: only files that are missing or
     /// differ are fetched, so this installs, updates, verifies and repairs. On success the
     /// environment is marked installed and the games file saved; on failure the app's status
-    /// becomes failed with the message. Returns whether the build is now complete.
+    /// becomes failed with the message. A download that does not complete puts the cached
+    /// VersionInfo back as it was, so the installed build still counts. Returns whether the build
+    /// is now complete.
     /// </summary>
     public async Task<bool> StartDownloadAsync(AppInfo appInfo, AppEnvironmentDto environment, string installDirectory, VersionInfo versionInfo, bool isVerification = false)
     {
         var mainWindow = MainWindow;
         long appId = appInfo.App.Id;
         CurrentDownloadingGame = appInfo;
+        CurrentDownloadingEnvironment = environment;
+        string cachePath = DownloadMonitorService.GetVersionInfoCachePath(appId.ToString(), environment.Id.ToString());
+        byte[] cachedVersionInfo = File.Exists(cachePath) ? File.ReadAllBytes(cachePath) : null;
         appInfo.UpdateGameStatus(isVerification ? AppStatus.verifyingFiles : AppStatus.downloadingUpdate, 0, "");
         mainWindow?.TopNavigation.UpdateDownloadBadge(true);
         mainWindow?.GameStatusManager?.UpdateGameStatus();
@@ -84,6 +92,7 @@ public class DownloadStateManager
         }
         catch (OperationCanceledException)
         {
+            RestoreCachedVersionInfo(cachePath, cachedVersionInfo);
             appInfo.UpdateGameStatus(AppStatus.checkingForUpdates, 0, "");
             GameLauncher.App.LogErrorToFile($"DownloadStateManager: Download of '{appInfo.App.Title}' cancelled");
             return false;
@@ -91,6 +100,7 @@ public class DownloadStateManager
         catch (Exception ex)
         {
             string message = $"Download failed: {ex.Message}";
+            RestoreCachedVersionInfo(cachePath, cachedVersionInfo);
             appInfo.UpdateGameStatus(AppStatus.failed, 0, message);
             GameLauncher.App.LogErrorToFile($"DownloadStateManager: {message}");
             return false;
@@ -100,6 +110,7 @@ public class DownloadStateManager
             // The progress bar takes its updates 100 ms late; the run ends after the last one.
             await Task.Delay(250);
             CurrentDownloadingGame = null;
+            CurrentDownloadingEnvironment = null;
             _progressService.SetActive(false);
             if (mainWindow != null)
             {
@@ -108,9 +119,22 @@ public class DownloadStateManager
                 {
                     mainWindow.VersionDisplayService.UpdateRegionVersionDisplay(mainWindow.GameEnvironmentService.MainAppDirectory);
                     mainWindow.LeftPanelVM.RegionVersionTextVisible = environment.IsInstalled;
+                    mainWindow.LeftPanelContainer.RefreshAppLinksVisibility();
                 }
                 mainWindow.GameStatusManager?.UpdateGameStatus();
             }
+        }
+    }
+
+    private static void RestoreCachedVersionInfo(string cachePath, byte[] cachedVersionInfo)
+    {
+        if (cachedVersionInfo == null)
+        {
+            File.Delete(cachePath);
+        }
+        else
+        {
+            File.WriteAllBytes(cachePath, cachedVersionInfo);
         }
     }
 

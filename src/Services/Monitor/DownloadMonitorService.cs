@@ -10,7 +10,9 @@ using GameLauncher.Models;
 using System.IO;
 
 namespace GameLauncher.Services.Monitor
-{ using App = GameLauncher.App;
+{
+    using App = GameLauncher.App;
+
     /// <summary>
     /// Wraps one DownloadManager and re-raises its events on the Avalonia UI thread. Starting a
     /// download cancels the previous one, so at most one session runs per instance.

@@ -5,7 +5,9 @@ using GameLauncher.Models.Window;
 using Avalonia.Controls.ApplicationLifetimes;
 
 namespace GameLauncher.Services.Navigation
-{ using App = GameLauncher.App;
+{
+    using App = GameLauncher.App;
+
     /// <summary>
     /// This is a process-wide singleton bound to one MainWindowViewModel. Instance throws until
     /// Initialize has run.

@@ -5,7 +5,9 @@ using GameLauncher.Services.Monitor;
 using System;
 using System.IO;
 
-namespace GameLauncher.Services.UI; using App = GameLauncher.App;
+namespace GameLauncher.Services.UI;
+
+using App = GameLauncher.App;
 
 /// <summary>
 /// Implementation of version display service for managing current app and region versions.

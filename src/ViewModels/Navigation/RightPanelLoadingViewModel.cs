@@ -8,6 +8,7 @@ using Avalonia.Platform.Storage;
 using ReactiveUI;
 using GameLauncher.Models;
 using Avalonia.Threading;
+using Projektanker.Icons.Avalonia;
 using System.Runtime.Versioning;
 using GameLauncher.ViewModels;
 using GameLauncher.ViewModels.Navigation;

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using GameLauncher.Models.News;
 using GameLauncher.Services.Navigation;
@@ -27,6 +28,8 @@ public partial class NewsDetailViewControl : UserControl
     private async void Like_Click(object sender, RoutedEventArgs e)
     {
         await ViewModel.ToggleLikeAsync();
+        // The button toggles itself on a click; it shows the like as the server answered it.
+        LikeButton.SetCurrentValue(ToggleButton.IsCheckedProperty, ViewModel.HasLiked);
     }
 
     private void Back_Click(object sender, RoutedEventArgs e)

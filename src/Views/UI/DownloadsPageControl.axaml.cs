@@ -16,7 +16,7 @@ public partial class DownloadsPageControl : UserControl
     public void RefreshData()
     {
         var appInfo = DownloadStateManager.Instance.CurrentDownloadingGame;
-        var environment = (TopLevel.GetTopLevel(this) as MainWindow)?.GameEnvironmentService?.CurrentSelectedEnvironment;
+        var environment = DownloadStateManager.Instance.CurrentDownloadingEnvironment;
         DownloadTitle.Text = appInfo == null ? "" : $"{appInfo.App.Title} - {environment?.DisplayName}";
     }
 }

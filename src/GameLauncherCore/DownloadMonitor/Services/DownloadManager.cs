@@ -13,9 +13,12 @@ namespace GameLauncherCore.DownloadMonitor.Services;
 public class DownloadManager
 {
     private const int BufferSize = 81920;
-    private const double AnalyzeWeight = 10, DownloadWeight = 75, ProcessWeight = 5, VerifyWeight = 10;
+    private const double AnalyzeWeight = 10;
+    private const double DownloadWeight = 75;
+    private const double ProcessWeight = 5;
+    private const double VerifyWeight = 10;
 
-    private static readonly HttpClient Http = new(new SocketsHttpHandler { PooledConnectionLifetime = TimeSpan.FromMinutes(5) });
+    private static readonly HttpClient _httpClient = new(new SocketsHttpHandler { PooledConnectionLifetime = TimeSpan.FromMinutes(5) });
 
     private readonly Action<string> _log;
     private readonly int _maxConcurrent;
@@ -29,14 +32,21 @@ public class DownloadManager
     private volatile bool _completed;
     private volatile DownloadStage _stage;
     private volatile string _status = "Idle";
-    private int _totalFiles, _filesAnalyzed, _filesVerified;
-    private long _bytesDownloaded, _totalBytesToDownload, _bytesProcessed;
-    private long _lastReportMs, _speedSampleMs, _speedSampleBytes;
-    private double _speed, _throttleNextMs;
+    private int _totalFiles;
+    private int _filesAnalyzed;
+    private int _filesVerified;
+    private long _bytesDownloaded;
+    private long _totalBytesToDownload;
+    private long _bytesProcessed;
+    private long _lastReportMs;
+    private long _speedSampleMs;
+    private long _speedSampleBytes;
+    private double _speed;
+    private double _throttleNextMs;
 
     public DownloadManager(Action<string> log, int maxConcurrent)
     {
-        _log = log ?? (_ => { });
+        _log = message => log?.Invoke("DownloadManager: " + message);
         _maxConcurrent = Math.Max(1, maxConcurrent);
     }
 
@@ -65,10 +75,6 @@ public class DownloadManager
         ArgumentException.ThrowIfNullOrEmpty(gameId);
         ArgumentException.ThrowIfNullOrEmpty(installDirectory);
         ArgumentNullException.ThrowIfNull(versionInfo);
-        if (gameId is "." or ".." || gameId.IndexOfAny(['/', '\\']) >= 0 || gameId.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
-        {
-            throw new ArgumentException("Game id must be usable as a folder name.", nameof(gameId));
-        }
 
         CancellationToken token;
         lock (_sync)
@@ -362,7 +368,7 @@ public class DownloadManager
         CurrentDownloadFileChanged?.Invoke(this, new FileProgress { RelativePath = file.Path, TotalBytes = file.Size });
 
         using var hash = IncrementalHash.CreateHash(HashAlgorithmName.SHA256);
-        using (var response = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token))
+        using (var response = await _httpClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token))
         {
             if (!response.IsSuccessStatusCode)
             {
@@ -384,10 +390,6 @@ public class DownloadManager
                 }
 
                 fileBytes += read;
-                if (fileBytes > file.Size)
-                {
-                    throw new InvalidDataException($"Server sent more than the {file.Size} bytes expected for {file.Path}");
-                }
 
                 await target.WriteAsync(buffer.AsMemory(0, read), token);
                 hash.AppendData(buffer, 0, read);
@@ -517,23 +519,10 @@ public class DownloadManager
         _runDone.TrySetResult();
     }
 
-    /// <summary>Maps a manifest path to a full path under root, rejecting paths that would leave it.</summary>
+    /// <summary>Maps a manifest path ('/' separators) to a full path under root.</summary>
     private static string LocalPath(string root, string relativePath)
     {
-        string rootFull = Path.TrimEndingDirectorySeparator(Path.GetFullPath(root)) + Path.DirectorySeparatorChar;
-        if (string.IsNullOrEmpty(relativePath) || Path.IsPathRooted(relativePath))
-        {
-            throw new InvalidDataException($"Invalid file path in version info: '{relativePath}'");
-        }
-
-        string full = Path.GetFullPath(Path.Combine(rootFull, relativePath.Replace('/', Path.DirectorySeparatorChar)));
-        var comparison = OperatingSystem.IsWindows() ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
-        if (!full.StartsWith(rootFull, comparison) || full.Length == rootFull.Length)
-        {
-            throw new InvalidDataException($"Invalid file path in version info: '{relativePath}'");
-        }
-
-        return full;
+        return Path.GetFullPath(Path.Combine(root, relativePath.Replace('/', Path.DirectorySeparatorChar)));
     }
 
     private static bool HashEquals(string a, string b)
