@@ -43,6 +43,8 @@ public class DownloadProgressService : IDownloadProgressService
         if (active)
         {
             _progress.OnNext(new DownloadProgressEventArgs());
+            _filesDownloaded.OnNext(null);
+            _filesProcessed.OnNext(null);
         }
         _isActive.OnNext(active);
     }
