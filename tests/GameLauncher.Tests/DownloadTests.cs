@@ -138,7 +138,7 @@ public class DownloadTests
     }
 
     [AvaloniaFact]
-    public async Task A_download_shows_in_the_left_panel_under_its_own_app_only_and_the_downloads_page_names_its_environment()
+    public async Task A_download_shows_in_the_left_panel_under_its_own_app_only_with_its_own_counts_and_ends_in_its_own_folder()
     {
         var window = await TestApp.Restart(12);
         var games = window.GameLibraryService.AvailableGames;
@@ -148,6 +148,7 @@ public class DownloadTests
             TestApp.Confirm(TestApp.OpenInstallWindow(window));
             TestApp.WaitFor(() => window.ProgressIndicatorVM.OverallProgressBarVisible);
             Assert.True(window.LeftPanelContainer.ProgressArea.IsVisible);
+            TestApp.WaitFor(() => window.ProgressIndicatorVM.FilesProcessedCount == "0 / 0 files processed");
 
             await window.AppSelectionService.SelectGameAsync(games[1]);
             Assert.False(window.LeftPanelContainer.ProgressArea.IsVisible);
@@ -157,12 +158,16 @@ public class DownloadTests
 
             await window.AppSelectionService.SelectGameAsync(games[0]);
             Assert.True(window.LeftPanelContainer.ProgressArea.IsVisible);
-            await window.PatchingService.CancelDownloadAndCleanupAsync();
         }
         finally
         {
             TestApp.Backend.ChunkDelayMs = 0;
         }
+        TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
+        TestApp.ClickPlay(window);
+        TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Playing");
+        Assert.Equal(TestApp.InstallFolder("Beta"), window.GameEnvironmentService.MainAppDirectory);
+        TestApp.WaitFor(() => !window.GameLaunchManager.IsGameRunning);
     }
 
     [AvaloniaFact]

@@ -117,6 +117,7 @@ public class DownloadStateManager
                 mainWindow.TopNavigation.UpdateDownloadBadge(false);
                 if (mainWindow.CurrentApp == appInfo)
                 {
+                    mainWindow.GameEnvironmentService.UpdateMainAppDirectory(appInfo);
                     mainWindow.VersionDisplayService.UpdateRegionVersionDisplay(mainWindow.GameEnvironmentService.MainAppDirectory);
                     mainWindow.LeftPanelVM.RegionVersionTextVisible = environment.IsInstalled;
                     mainWindow.LeftPanelContainer.RefreshAppLinksVisibility();

@@ -43,8 +43,8 @@ public class DownloadProgressService : IDownloadProgressService
         if (active)
         {
             _progress.OnNext(new DownloadProgressEventArgs());
-            _filesDownloaded.OnNext(null);
-            _filesProcessed.OnNext(null);
+            _filesDownloaded.OnNext(new FilesCountEventArgs());
+            _filesProcessed.OnNext(new FilesCountEventArgs());
         }
         _isActive.OnNext(active);
     }
