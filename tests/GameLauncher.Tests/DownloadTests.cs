@@ -150,6 +150,7 @@ public class DownloadTests
             Assert.True(window.LeftPanelContainer.ProgressArea.IsVisible);
             TestApp.WaitFor(() => window.ProgressIndicatorVM.FilesProcessedCount == "0 / 0 files processed");
 
+            games[1].App.Environments[0].AppBuildId = 101;
             await window.AppSelectionService.SelectGameAsync(games[1]);
             Assert.False(window.LeftPanelContainer.ProgressArea.IsVisible);
             window.DownloadsButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -167,6 +168,7 @@ public class DownloadTests
         TestApp.ClickPlay(window);
         TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Playing");
         Assert.Equal(TestApp.InstallFolder("Beta"), window.GameEnvironmentService.MainAppDirectory);
+        Assert.Contains("/Apps/1/Builds/102/", window.GameEnvironmentService.MainAppVersionInfoUrl);
         TestApp.WaitFor(() => !window.GameLaunchManager.IsGameRunning);
     }
 

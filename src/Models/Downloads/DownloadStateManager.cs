@@ -118,6 +118,11 @@ public class DownloadStateManager
                 if (mainWindow.CurrentApp == appInfo)
                 {
                     mainWindow.GameEnvironmentService.UpdateMainAppDirectory(appInfo);
+                    var selectedEnvironment = mainWindow.GameEnvironmentService.CurrentSelectedEnvironment;
+                    if (selectedEnvironment?.AppBuildId != null)
+                    {
+                        mainWindow.GameEnvironmentService.UpdateVersionInfoUrl(appInfo, selectedEnvironment);
+                    }
                     mainWindow.VersionDisplayService.UpdateRegionVersionDisplay(mainWindow.GameEnvironmentService.MainAppDirectory);
                     mainWindow.LeftPanelVM.RegionVersionTextVisible = environment.IsInstalled;
                     mainWindow.LeftPanelContainer.RefreshAppLinksVisibility();
