@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using GameLauncher.Models.Dlc;
 using GameLauncher.Views.Windows;
 using Xunit;
@@ -98,7 +99,7 @@ public class DlcTests
     }
 
     [AvaloniaFact]
-    public async Task Declining_the_confirmation_puts_the_toggle_back()
+    public async Task Declining_the_confirmation_or_a_failed_install_puts_the_toggle_back()
     {
         var window = await TestApp.Restart();
         var manager = OpenManager(window);
@@ -110,6 +111,27 @@ public class DlcTests
         TestApp.WaitFor(() => !mapPack.IsEnabled);
         Assert.False(mapPack.IsInstalled);
         Assert.False(Directory.Exists(MapPackFolder));
+
+        // An unreadable version file, or no build to download from: the toggle goes back without
+        // asking to uninstall.
+        TestApp.Backend.Files["users/sample-user/Apps/1/Dlc/map-pack/1/VersionInfo.info"] = "not a version file"u8.ToArray();
+        var soundtrack = Item(manager, "Soundtrack");
+        soundtrack.BuildBaseUrl = null;
+        try
+        {
+            foreach (var dlc in new[] { mapPack, soundtrack })
+            {
+                dlc.IsEnabled = true;
+                Answer(manager, true);
+                TestApp.WaitFor(() => !dlc.IsEnabled && !dlc.IsDownloading);
+                Dispatcher.UIThread.RunJobs();
+                Assert.Empty(manager.OwnedWindows);
+            }
+        }
+        finally
+        {
+            TestApp.Backend.Files.Clear();
+        }
         manager.Close();
     }
 }

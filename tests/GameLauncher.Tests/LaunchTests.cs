@@ -47,6 +47,14 @@ public class LaunchTests
             Assert.Equal("SampleGame -instance 1", File.ReadAllText(Launches).Trim());
             TestApp.WaitFor(() => TestApp.Backend.Posts.Any(p => p.Path.EndsWith("user-session") && p.Body.Contains("\"eventType\":3")));
             Assert.Contains(TestApp.Backend.Posts, p => p.Path.EndsWith("user-session") && p.Body.Contains("\"eventType\":2") && p.Body.Contains("\"appId\":1"));
+
+            // The game ends while another app is selected: it is the launched game that returns to Play.
+            TestApp.ClickPlay(window);
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Playing");
+            await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[1]);
+            TestApp.WaitFor(() => window.WindowState == WindowState.Normal);
+            await window.AppSelectionService.SelectGameAsync(window.GameLibraryService.AvailableGames[0]);
+            TestApp.WaitFor(() => window.PlayButtonVM.ButtonText == "Play");
         }
         finally
         {

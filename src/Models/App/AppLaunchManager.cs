@@ -333,6 +333,7 @@ namespace GameLauncher.Models.App
                 string executablePath = Path.Combine(
                     _mainWindow.GameEnvironmentService.MainAppDirectory,
                     _mainWindow.GameEnvironmentService.CurrentMainAppExecutable + ext);
+                string launchedAppDirectory = _mainWindow.GameEnvironmentService.MainAppDirectory;
 
                 App.LogErrorToFile($"[LAUNCH_MANAGER] Executable path: {executablePath}");
 
@@ -440,7 +441,7 @@ namespace GameLauncher.Models.App
                     onGameExited: () =>
                     {
                         App.LogErrorToFile("[LAUNCH_MANAGER] Game exited callback");
-                        OnGameExited();
+                        OnGameExited(currentGame, launchedAppDirectory);
                     }
                 );
 
@@ -518,15 +519,15 @@ namespace GameLauncher.Models.App
 
         /// <summary>
         /// Runs from the execution service's exit callback once per exited process. It returns the
-        /// launcher to the play state only when no instance of either executable is left.
+        /// launcher to the play state only when no instance of either executable is left. It acts
+        /// on the game that was launched and its folder, whichever app is selected by then.
         /// </summary>
-        private void OnGameExited()
+        private void OnGameExited(AppInfo currentGame, string launchedAppDirectory)
         {
             App.LogErrorToFile("[LAUNCH_MANAGER] ========== OnGameExited called ==========");
 
             try
             {
-                var currentGame = _gameLibraryManager.CurrentApp;
                 // Cleared on every exit, even when other instances of the game are still running.
                 CurrentPlayingGameId = null;
 
@@ -539,11 +540,11 @@ namespace GameLauncher.Models.App
                     string secExt = ExecutableExtensionHelper.Resolve(platformConfig.SecondaryExecutableExtension);
                     // Both paths are rebuilt from the configured executable names, whichever one
                     // was launched, so that an exit of either kind checks both.
-                    string mainWindowExecutablePath = Path.Combine(_mainWindow.GameEnvironmentService.MainAppDirectory, platformConfig.ExecutableName + execExt);
+                    string mainWindowExecutablePath = Path.Combine(launchedAppDirectory, platformConfig.ExecutableName + execExt);
                     // An empty string means no secondary executable is configured. That also keeps
                     // executablesAreShared false unless the main path is empty too.
                     string secondaryWindowExecutablePath = !string.IsNullOrEmpty(platformConfig.SecondaryExecutableName)
-                        ? Path.Combine(_mainWindow.GameEnvironmentService.MainAppDirectory, platformConfig.SecondaryExecutableName + secExt)
+                        ? Path.Combine(launchedAppDirectory, platformConfig.SecondaryExecutableName + secExt)
                         : "";
 
                     // Build launch arguments for both primary and secondary
