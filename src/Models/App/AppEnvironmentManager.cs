@@ -612,10 +612,9 @@ public class AppEnvironmentManager : IAppEnvironmentManager
             if (selectedEnvironment != null && selectedEnvironment.AppBuildId.HasValue)
             {
                 string versionInfo = "VersionInfo.info";
-                // With UserId 7, app 12, build 34 and environment "Beta" this gives
-                // {USERS_HOST_URL}7/Apps/12/Builds/34/App/Beta/VersionInfo.info. The environment
-                // name goes into the path as is.
-                MainAppVersionInfoUrl = $"{Patcher.LauncherConfig.USERS_HOST_URL}{_gameLibraryManager.CurrentApp.App.UserId}/Apps/{_gameLibraryManager.CurrentApp.App.Id}/Builds/{selectedEnvironment.AppBuildId}/App/{CurrentSelectedEnvironment.Name}/{versionInfo}";
+                // With UserId 7, app 12 and build 34 this gives
+                // {USERS_HOST_URL}7/Apps/12/Builds/34/VersionInfo.info, as UpdateVersionInfoUrl does.
+                MainAppVersionInfoUrl = $"{Patcher.LauncherConfig.USERS_HOST_URL}{_gameLibraryManager.CurrentApp.App.UserId}/Apps/{_gameLibraryManager.CurrentApp.App.Id}/Builds/{selectedEnvironment.AppBuildId}/{versionInfo}";
             }
             
             // Update version display using VersionDisplayService

@@ -90,9 +90,11 @@ namespace GameLauncher.Services.Monitor
         {
             await CancelDownloadAsync();
             _cts = new CancellationTokenSource();
+            CancellationToken token = _cts.Token;
 
-            // The fetch is not tied to _cts. A failed fetch or parse surfaces as an Exception
-            // naming the URL, and nothing is cached in that case.
+            // The fetch is not tied to the token, but a cancel during it still stops the download
+            // below. A failed fetch or parse surfaces as an Exception naming the URL, and nothing
+            // is cached in that case.
             VersionInfo versionInfo = await DownloadVersionInfoAsync(versionInfoUrl);
             if (versionInfo == null)
             {
@@ -111,7 +113,7 @@ namespace GameLauncher.Services.Monitor
                 installDirectory,
                 versionInfo,
                 checksumCachePath,
-                _cts.Token);
+                token);
         }
 
         /// <summary>

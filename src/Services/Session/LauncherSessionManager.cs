@@ -115,14 +115,13 @@ public class LauncherSessionManager : IDisposable
 
             var content = new StringContent(json, Encoding.UTF8, "application/json");
 
-            // This clears every default header on the HttpClient passed in, not only X-API-KEY, on
-            // each event.
-            _httpClient.DefaultRequestHeaders.Clear();
-            _httpClient.DefaultRequestHeaders.Add("X-API-KEY", _apiKey);
+            // The key goes on this request only, so the HttpClient passed in keeps its own headers.
+            var request = new HttpRequestMessage(HttpMethod.Post, $"{_baseUrl}/user-session") { Content = content };
+            request.Headers.Add("X-API-KEY", _apiKey);
 
             // The response status is not inspected. Only thrown exceptions are caught, and those
             // are discarded.
-            await _httpClient.PostAsync($"{_baseUrl}/user-session", content);
+            await _httpClient.SendAsync(request);
         }
         catch (Exception)
         {
@@ -201,7 +200,8 @@ public class LauncherSessionManager : IDisposable
             return;
 
         // The flags are set before OnLauncherClosing runs. That still sends, because
-        // SendAnalyticsEvent checks neither flag.
+        // SendAnalyticsEvent checks neither flag, unless OnLauncherClosing has already sent it.
+        bool closeSent = _isClosing;
         _disposed = true;
         _isClosing = true;
         _heartbeatTimer?.Dispose();
@@ -211,7 +211,8 @@ public class LauncherSessionManager : IDisposable
         {
             // Blocks for at most 1 s. If the post is slower, Dispose returns and the request keeps
             // running.
-            OnLauncherClosing().Wait(TimeSpan.FromSeconds(1));
+            if (!closeSent)
+                OnLauncherClosing().Wait(TimeSpan.FromSeconds(1));
         }
         catch
         {

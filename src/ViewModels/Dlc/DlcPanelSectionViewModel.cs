@@ -20,6 +20,7 @@ public sealed class DlcPanelSectionViewModel : ReactiveObject
     // Backing fields
     // ------------------------------------------------------------------
     private IDlcService? _dlcService;
+    private long _loadingAppId;
 
     private bool _hasDlc;
     private string _dlcCountBadge = string.Empty;
@@ -74,9 +75,13 @@ public sealed class DlcPanelSectionViewModel : ReactiveObject
     public async Task LoadAsync(long appId, IDlcService dlcService)
     {
         _dlcService = dlcService;
+        _loadingAppId = appId;
         try
         {
             var entries = await _dlcService.GetDlcManifestAsync(appId);
+            // A load for a game picked since then has replaced this one.
+            if (appId != _loadingAppId)
+                return;
             // Clearing happens only after the fetch completes, so the previous game's rows stay
             // visible while the request is in flight.
             AllDlcItems.Clear();

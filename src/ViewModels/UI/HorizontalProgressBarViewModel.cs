@@ -268,12 +268,13 @@ public class HorizontalProgressBarViewModel : ReactiveObject, IDisposable
         {
             // Subscribe to CombinedProgress
             var combinedProgressSub = _progressService.CombinedProgress
-                .Throttle(TimeSpan.FromMilliseconds(100))
+                .Sample(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
+                .Where(_ => _progressService.HasActiveDownload)
                 .Subscribe(combinedProgress =>
                 {
-                    // Throttle here passes a value on only after 100 ms with no newer one. F0
-                    // rounds, so 99.6 shows as "100%".
+                    // Sample passes on the latest value every 100 ms, and a value that arrives
+                    // after the run has ended is dropped. F0 rounds, so 99.6 shows as "100%".
                     OverallProgressValue = (float)combinedProgress;
                     OverallProgressText = $"{combinedProgress:F0}%";
                 },
@@ -290,8 +291,9 @@ public class HorizontalProgressBarViewModel : ReactiveObject, IDisposable
                 .CombineLatest(_progressService.IsDownloadActive, (progress, isActive) => new { progress, isActive })
                 .Where(x => x.isActive)
                 .Select(x => x.progress)
-                .Throttle(TimeSpan.FromMilliseconds(100))
+                .Sample(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(RxApp.MainThreadScheduler)
+                .Where(_ => _progressService.HasActiveDownload)
                 .Subscribe(progress =>
                 {
                     SingleProcessProgressValue = (float)progress.DownloadProgress;

@@ -12,11 +12,8 @@ namespace GameLauncher.API.Models.AppModel
 	/// </summary>
 	public class AppDto
 	{
-		/// <summary>
-		/// An instance that has not been given an Id from storage carries -1, not 0.
-		/// </summary>
 		[Key]
-		public long Id { get; set; } = -1;
+		public long Id { get; set; }
 
 		[ForeignKey("User")]
 		public string UserId { get; set; } = string.Empty;
@@ -47,11 +44,7 @@ namespace GameLauncher.API.Models.AppModel
 
 		public int VersionFormat { get; set; } = 1;
 
-		/// <summary>
-		/// Unlike the other settings this is a public field, not a property; serializers and
-		/// binders that handle only properties skip it.
-		/// </summary>
-		public AppControlPanelSettings ControlPanelSettings = new();
+		public AppControlPanelSettings ControlPanelSettings { get; set; } = new();
 
 		public AppPlatformsSettings PlatformsSettings { get; set; } = new();
 
