@@ -107,7 +107,7 @@ public class DownloadStateManager
         }
         finally
         {
-            // The progress bar takes its updates 100 ms late; the run ends after the last one.
+            // The progress bar takes its updates up to 100 ms late; the run ends after the last one.
             await Task.Delay(250);
             CurrentDownloadingGame = null;
             CurrentDownloadingEnvironment = null;

@@ -200,7 +200,7 @@ public class LauncherSessionManager : IDisposable
             return;
 
         // The flags are set before OnLauncherClosing runs. That still sends, because
-        // SendAnalyticsEvent checks neither flag, unless OnLauncherClosing has already sent it.
+        // SendAnalyticsEvent checks neither flag; it is skipped when it has already been called.
         bool closeSent = _isClosing;
         _disposed = true;
         _isClosing = true;
