@@ -80,8 +80,7 @@ public sealed class DlcPanelSectionViewModel : ReactiveObject
         {
             var entries = await _dlcService.GetDlcManifestAsync(appId);
             // A load for a game picked since then has replaced this one.
-            if (appId != _loadingAppId)
-                return;
+            if (appId != _loadingAppId) return;
             // Clearing happens only after the fetch completes, so the previous game's rows stay
             // visible while the request is in flight.
             AllDlcItems.Clear();
